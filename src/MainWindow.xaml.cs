@@ -186,7 +186,7 @@ namespace TelleRen {
                 source.AddHook(new HwndSourceHook(WndProc));
                 ActivateBlur();
                 // Both branches show and activate the window once the blur is applied.
-                // Window_Loaded then minimizes and hides it when StartMinimized is false.
+                // Window_Loaded then minimizes and hides it when StartMinimized is true.
                 if (StartMinimized == true) {
                     this.Hide();
                     WindowState = WindowState.Minimized;
@@ -221,9 +221,9 @@ namespace TelleRen {
                     ActivateBlur();
                 }
             }
-            // This is the reverse of the StartMinimized branch in MainWindow_SourceInitialized, so
-            // the two handlers together decide how the window is shown on Windows 7 with blur.
-            if (winVer == 7 && Properties.Settings.Default.window_blur && !StartMinimized) {
+            // MainWindow_SourceInitialized shows the window on Windows 7 with blur; a /Minimized
+            // start then sends it back to the tray here.
+            if (winVer == 7 && Properties.Settings.Default.window_blur && StartMinimized) {
                 WindowState = WindowState.Minimized;
                 this.Hide();
             }
