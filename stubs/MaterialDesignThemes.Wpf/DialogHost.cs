@@ -10,8 +10,8 @@ using System.Windows.Input;
 namespace MaterialDesignThemes.Wpf
 {
     /// <summary>
-    /// Shows a dialog over its own content. Show finds a loaded host by Identifier, and the
-    /// returned task ends with the parameter of CloseDialogCommand.
+    /// Shows a dialog over its own content. Show finds a host by Identifier, and the returned
+    /// task ends with the parameter of CloseDialogCommand.
     /// </summary>
     public class DialogHost : ContentControl
     {
@@ -26,7 +26,7 @@ namespace MaterialDesignThemes.Wpf
         public static readonly DependencyProperty DialogContentProperty = DependencyProperty.Register(
             nameof(DialogContent), typeof(object), typeof(DialogHost));
 
-        private static readonly HashSet<DialogHost> LoadedInstances = new HashSet<DialogHost>();
+        private static readonly HashSet<DialogHost> Instances = new HashSet<DialogHost>();
         private TaskCompletionSource<object> _closed;
 
         static DialogHost()
@@ -36,8 +36,11 @@ namespace MaterialDesignThemes.Wpf
 
         public DialogHost()
         {
-            Loaded += (sender, e) => LoadedInstances.Add(this);
-            Unloaded += (sender, e) => LoadedInstances.Remove(this);
+            // Counted from the start, so a window that is shown and asks at once (Exit from the
+            // tray) finds its host before Loaded.
+            Instances.Add(this);
+            Loaded += (sender, e) => Instances.Add(this);
+            Unloaded += (sender, e) => Instances.Remove(this);
             CommandBindings.Add(new CommandBinding(CloseDialogCommand, (sender, e) => Close(e.Parameter)));
         }
 
@@ -61,10 +64,10 @@ namespace MaterialDesignThemes.Wpf
 
         public static Task<object> Show(object content, object dialogIdentifier)
         {
-            DialogHost host = LoadedInstances.FirstOrDefault(h => Equals(h.Identifier, dialogIdentifier));
+            DialogHost host = Instances.FirstOrDefault(h => Equals(h.Identifier, dialogIdentifier));
             if (host == null)
             {
-                throw new InvalidOperationException("No loaded DialogHost has the Identifier " + dialogIdentifier + ".");
+                throw new InvalidOperationException("No DialogHost has the Identifier " + dialogIdentifier + ".");
             }
             if (host.IsOpen)
             {
