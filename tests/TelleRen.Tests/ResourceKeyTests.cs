@@ -44,8 +44,9 @@ public class ResourceKeyTests
         {
             string xaml = File.ReadAllText(xamlFile);
             string code = File.Exists(xamlFile + ".cs") ? File.ReadAllText(xamlFile + ".cs") : "";
+            var own = Keys(xaml);
             var used = Matches(xaml, @"\{(?:Static|Dynamic)Resource (\w+)\}").Concat(Matches(code, @"FindResource\(""(\w+)""\)"));
-            missing.AddRange(used.Where(key => !global.Contains(key) && !Keys(xaml).Contains(key))
+            missing.AddRange(used.Where(key => !global.Contains(key) && !own.Contains(key))
                 .Select(key => $"{Path.GetFileName(xamlFile)}: {key}"));
             if (code.Contains("FindResource(typeof(Window))"))
             {
