@@ -195,6 +195,7 @@ namespace TelleRen.Pages
             {
                 if (btnText == "Refresh Network List")
                 {
+                    gwList = AddressBook.Auto_Detect_IP();
                     Detect_Network();
                     // Short wait so the popup opens again after the button click has closed it,
                     // showing the updated list.

@@ -92,6 +92,9 @@ namespace MaterialDesignThemes.Wpf
             {
                 _popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom;
                 _popup.CustomPopupPlacementCallback = PlacePopup;
+                // A press inside the popup goes no further: a Button or list item around the box
+                // would take the mouse, and the popup closes when it loses the mouse.
+                _popup.MouseDown += (sender, e) => e.Handled = true;
             }
         }
 
