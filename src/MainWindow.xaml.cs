@@ -379,8 +379,9 @@ namespace TelleRen {
                 if (e.ChangedButton == MouseButton.Left) {
                     Drag_Timer.IsEnabled = true;
                     // DragMove blocks until the mouse button is released, and only then does
-                    // control return here.
+                    // control return here, so the drag has ended even if no MouseUp follows.
                     DragMove();
+                    Drag_Timer.IsEnabled = false;
                 }
             }
         }
@@ -712,13 +713,15 @@ namespace TelleRen {
             if (Connected == true) {
                 notifyIcon.BalloonTipTitle = "Connected";
                 notifyIcon.BalloonTipText = Title;
-                // A new handler is added on every notification and never removed, so one balloon
-                // click can run ShowTelleRen several times.
+                // The handler is removed before it is added, so one balloon click runs
+                // ShowTelleRen once.
+                notifyIcon.BalloonTipClicked -= new EventHandler(NotifyIcon_OPEN_Pings);
                 notifyIcon.BalloonTipClicked += new EventHandler(NotifyIcon_OPEN_Pings);
                 notifyIcon.ShowBalloonTip(4000);
             } else {
                 notifyIcon.BalloonTipTitle = "Connection Lost";
                 notifyIcon.BalloonTipText = Title;
+                notifyIcon.BalloonTipClicked -= new EventHandler(NotifyIcon_OPEN_Pings);
                 notifyIcon.BalloonTipClicked += new EventHandler(NotifyIcon_OPEN_Pings);
                 notifyIcon.ShowBalloonTip(4000);
             }
@@ -777,6 +780,7 @@ namespace TelleRen {
             if (Properties.Settings.Default.UpdateNotify) {
                 notifyIcon.BalloonTipTitle = "TelleRen Update";
                 notifyIcon.BalloonTipText = Message;
+                notifyIcon.BalloonTipClicked -= new EventHandler(NotifyIcon_OPEN_Pings);
                 notifyIcon.BalloonTipClicked += new EventHandler(NotifyIcon_OPEN_Pings);
                 notifyIcon.ShowBalloonTip(4000);
             }

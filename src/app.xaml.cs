@@ -12,6 +12,7 @@ namespace TelleRen
     public partial class App : Application
     {
         private static System.Threading.Mutex _mutex = null;
+        private static bool _mutexOwned;
         public static int winVer = 7;
         internal class NativeMethods
         {
@@ -76,10 +77,10 @@ namespace TelleRen
                 return;
             }
             // create the mutex and try to gain ownership of it
-            _mutex = new System.Threading.Mutex(true, "TelleRen", out bool ok);
+            _mutex = new System.Threading.Mutex(true, "TelleRen", out _mutexOwned);
             // A restarted process keeps going even when the mutex is already owned; any other
             // second launch signals the first one and exits.
-            if(! ok && !isRestarting)
+            if(! _mutexOwned && !isRestarting)
             {
                 // send our Win32 message to make the currently running instance
                 // jump on top of all the other windows
@@ -106,6 +107,7 @@ namespace TelleRen
             {
                 RegistryKey registry = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 registry.DeleteValue("TelleRen");
+                registry.Close();
             }
 
             bool isMinimized = false;
@@ -130,7 +132,8 @@ namespace TelleRen
 
         private void Application_Exit(object sender, ExitEventArgs e)
         {
-            if (_mutex != null)
+            // A restarted process that found the mutex still owned never acquired it.
+            if (_mutex != null && _mutexOwned)
                 _mutex.ReleaseMutex();
         }
     }

@@ -749,14 +749,14 @@ namespace TelleRen
 
                     if (keyCheck == null)
                     {
-                        Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true).SetValue(appName, keyValue);
+                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)) run.SetValue(appName, keyValue);
                     }
                     else
                     {
                         // An existing entry is deleted and rewritten, so the stored path follows
                         // the executable's current location.
-                        Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true).DeleteValue(appName);
-                        Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true).SetValue(appName, keyValue);
+                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)) run.DeleteValue(appName);
+                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)) run.SetValue(appName, keyValue);
                     }
                     break;
                 case "OFF":
@@ -764,7 +764,7 @@ namespace TelleRen
 
                     if (keyCheck != null)
                     {
-                        Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true).DeleteValue(appName);
+                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)) run.DeleteValue(appName);
 
                     }
                     break;

@@ -111,6 +111,11 @@ namespace TelleRen.Pages
             Installation_Date = new DateTimeOffset(dateTime).ToUnixTimeSeconds().ToString().Trim();
             App_Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             MachineName = Environment.MachineName.ToString().Trim();
+
+            cpumcc.Dispose();
+            cpumc.Dispose();
+            winmcc.Dispose();
+            winmc.Dispose();
         }
 
         private void worker_WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -349,6 +354,15 @@ namespace TelleRen.Pages
             Download_ProgressBar.Visibility = Visibility.Collapsed;
 
             var mw = ((MainWindow)Application.Current.MainWindow);
+            // A failed or cancelled download leaves no whole file to run.
+            if (e.Error != null || e.Cancelled)
+            {
+                mw.Snackbar_Show("Download failed. Please try again.", 4);
+                Download_ProgressBar_Text.Visibility = Visibility.Collapsed;
+                Btn_Update.IsEnabled = true;
+                Btn_Update.Content = "Download Update";
+                return;
+            }
             mw.Snackbar_Show("Download Completed, Installing ...", 3);
 
             Download_ProgressBar_Text.Content = "Download Completed, Installing ...";

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Net.Sockets;
 using System.Net;
 using System.Management;
+using System.Threading;
 
 namespace TelleRen.Pages
 {
@@ -400,6 +401,7 @@ namespace TelleRen.Pages
             pingSender.PingCompleted += new PingCompletedEventHandler((object obj, PingCompletedEventArgs sender) =>
             {
                 PingReply reply = sender.Reply;
+                pingSender.Dispose();
                 string result = "Timeout";
                 if ((reply != null) && (reply.Status == IPStatus.Success))
                 {
@@ -413,12 +415,13 @@ namespace TelleRen.Pages
                 {
                     // The row is replaced with a new item rather than having its Ping set. This is
                     // what makes the list show the result, and pos is the index the row had when
-                    // the ping was sent.
-                    lv.Items[pos] = new AddressBook_ItemTemplate() { IP = ipAddress, Description = Desc, Ping = result };
+                    // the ping was sent; a row that was removed or moved since is left alone.
+                    if (pos < lv.Items.Count && lv.Items[pos] is AddressBook_ItemTemplate row && row.IP == ipAddress && row.Description == Desc)
+                        lv.Items[pos] = new AddressBook_ItemTemplate() { IP = ipAddress, Description = Desc, Ping = result };
                 }));
-                // This runs when the reply arrives, not on the UI thread. The timer treats zero
-                // pending as the end of the refresh.
-                Pending_Ping--;
+                // This runs when the reply arrives, not on the UI thread, so the counter is changed
+                // atomically. The timer treats zero pending as the end of the refresh.
+                Interlocked.Decrement(ref Pending_Ping);
             });
             try
             {
@@ -427,10 +430,11 @@ namespace TelleRen.Pages
                 pingSender.SendAsync(ipAddress, 3000);
                 // The counter goes up only once SendAsync has accepted the request. If it throws,
                 // the counter stays as it was and the catch marks the row "Timeout" directly.
-                Pending_Ping++;
+                Interlocked.Increment(ref Pending_Ping);
             }
             catch
             {
+                pingSender.Dispose();
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     lv.Items[pos] = new AddressBook_ItemTemplate() { IP = ipAddress, Description = Desc, Ping = "Timeout" };

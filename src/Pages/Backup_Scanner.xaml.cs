@@ -35,6 +35,8 @@ namespace TelleRen.Pages
         int Devices_Count = 0;
 
         int Pending_Job = 0;
+        // Raised when a scan starts or stops, so lookups begun before it no longer count.
+        int Scan_Round = 0;
         private readonly BackgroundWorker worker = new BackgroundWorker();
 
         private List<InterfaceData> gwList = null;
@@ -95,8 +97,14 @@ namespace TelleRen.Pages
                 btn_SearchStart_txt.Content = "STOP";
                 btn_SearchStart_icon.Kind = PackIconKind.Stop;
 
-                ONLINE_Users.Clear();
-                Pending_Job = 0;
+                // ONLINE_Users also guards Pending_Job and Scan_Round, as replies and lookups
+                // change them on pool threads.
+                lock (ONLINE_Users)
+                {
+                    ONLINE_Users.Clear();
+                    Scan_Round++;
+                    Pending_Job = 0;
+                }
                 Devices_Count = 0;
                 AllPocketsSended = false;
                 List_Network_Watcher.Items.Clear();
@@ -120,7 +128,11 @@ namespace TelleRen.Pages
             btn_SearchStart_icon.Kind = PackIconKind.ReloadAlert;
 
             timer.Stop();
-            Pending_Job = 0;
+            lock (ONLINE_Users)
+            {
+                Scan_Round++;
+                Pending_Job = 0;
+            }
             Proccess_isRunning = false;
             ShowScanResult = true;
             AllPocketsSended = true;
@@ -289,6 +301,7 @@ namespace TelleRen.Pages
 
             pingSender.PingCompleted += (obj, sender) =>
             {
+                pingSender.Dispose();
                 // A reply that comes back after the scan is stopped is dropped, so a stopped scan
                 // adds no more rows.
                 if (Proccess_isRunning == true)
@@ -296,15 +309,17 @@ namespace TelleRen.Pages
                     if (sender.Reply is PingReply reply && reply.Status == IPStatus.Success)
                     {
 
-                        // Contains and Add form one check-then-act step on a shared list; both run
-                        // in the completion callback, not on a worker of this class.
-                        if (!ONLINE_Users.Contains(address))
+                        // Contains and Add form one check-then-act step on a shared list, and replies
+                        // complete on pool threads at once, so both run under one lock.
+                        lock (ONLINE_Users)
                         {
+                            if (ONLINE_Users.Contains(address))
+                                return;
                             ONLINE_Users.Add(address);
-                            // The DNS and arp lookups run inside the ping callback, so each new
-                            // device is handled one after another in that context.
-                            GetUserInfo(address);
                         }
+                        // The DNS and arp lookups run inside the ping callback, on the pool thread
+                        // that the reply completed on.
+                        GetUserInfo(address);
                     }
                 }
             };
@@ -349,7 +364,12 @@ namespace TelleRen.Pages
         {
             // Counts lookups in progress so the timer won't report completion while one is still
             // running.
-            Pending_Job++;
+            int round;
+            lock (ONLINE_Users)
+            {
+                round = Scan_Round;
+                Pending_Job++;
+            }
 
             // Get Device_Name
             string Device_Name = Get_Device_Name(IPAddress);
@@ -390,7 +410,11 @@ namespace TelleRen.Pages
                 }));
             }
 
-            Pending_Job--;
+            lock (ONLINE_Users)
+            {
+                if (round == Scan_Round)
+                    Pending_Job--;
+            }
         }
 
         // Host name
@@ -447,6 +471,8 @@ namespace TelleRen.Pages
             };
             pProcess.Start();
             var cmdOutput = pProcess.StandardOutput.ReadToEnd();
+            pProcess.WaitForExit();
+            pProcess.Dispose();
             var pattern = "(?<ip>([0-9]{1,3}\\.?){4})\\s*(?<mac>([a-f0-9]{2}-?){6})";
 
             foreach (Match m in Regex.Matches(cmdOutput, pattern, RegexOptions.IgnoreCase))

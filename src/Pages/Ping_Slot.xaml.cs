@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -345,12 +346,15 @@ namespace TelleRen.Pages
         /// </summary>
         private void worker_WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A null result means Send threw in worker_DoWork. This message is printed even when
-            // the live box is off, but print writes nothing while PingStart is false.
+            // A null result means Send threw in worker_DoWork. Like every other failure, it is
+            // printed only while the live box is shown.
             PingReply pingReply = e.Result as PingReply;
             if (pingReply == null)
             {
-                print("Transmit failed. General failure.", Red, 12.0, false);
+                if (ShowRealTime_Ping_Box)
+                {
+                    print("Transmit failed. General failure.", Red, 12.0, false);
+                }
                 total_Timeout += 1L;
                 Timeout_inRow++;
                 return;
@@ -371,9 +375,9 @@ namespace TelleRen.Pages
                         pingReply_ms = pingReply.RoundtripTime;
                         total_SuccessPing += 1L;
                         SuccessPing_Sum_ms += pingReply_ms;
-                        // Options can be null on some replies (for example IPv6). Ttl keeps only
-                        // the latest value.
-                        Ttl = pingReply.Options.Ttl;
+                        // Options is null on some replies (for example IPv6), and Ttl then shows 0.
+                        // Ttl keeps only the latest value.
+                        Ttl = pingReply.Options?.Ttl ?? 0;
                         if (pingReply_ms < Min_ms)
                         {
                             Min_ms = pingReply_ms;
@@ -392,11 +396,11 @@ namespace TelleRen.Pages
 
                         if (ShowRealTime_Ping_Box)
                         {
-                            string match = "Ping Time=" + pingReply_ms + "ms" + "  TTL=" + pingReply.Options.Ttl;
+                            string match = "Ping Time=" + pingReply_ms + "ms" + "  TTL=" + Ttl;
                             // RoundtripTime is whole milliseconds, so 0 means under 1 ms.
                             if (pingReply_ms == 0)
                             {
-                                match = "Ping Time<1ms" + "  TTL=" + pingReply.Options.Ttl;
+                                match = "Ping Time<1ms" + "  TTL=" + Ttl;
                             }
                             print(match, PingResult_Box.Foreground, 14.0, true);
                         }
@@ -576,11 +580,13 @@ namespace TelleRen.Pages
         {
             try
             {
-                Ping ping = new Ping();
-                // An invalid or unresolvable address makes Send throw rather than return a status.
-                // That case becomes a null result.
-                PingReply pingReply = ping.Send(Ping_Address, TimeoutThreshold);
-                e.Result = pingReply;
+                using (Ping ping = new Ping())
+                {
+                    // An invalid or unresolvable address makes Send throw rather than return a
+                    // status. That case becomes a null result.
+                    PingReply pingReply = ping.Send(Ping_Address, TimeoutThreshold);
+                    e.Result = pingReply;
+                }
             }
             catch (Exception)
             {
@@ -589,8 +595,9 @@ namespace TelleRen.Pages
             finally
             {
                 // Counted whether the ping succeeded, failed or threw, so total_PingSend is the
-                // denominator for the timeout percentage.
-                total_PingSend += 1L;
+                // denominator for the timeout percentage. It is added atomically, so a reset on
+                // the UI thread is not overwritten.
+                Interlocked.Increment(ref total_PingSend);
             }
         }
 
