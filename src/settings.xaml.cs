@@ -755,8 +755,11 @@ namespace TelleRen
                     {
                         // An existing entry is deleted and rewritten, so the stored path follows
                         // the executable's current location.
-                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)) run.DeleteValue(appName);
-                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)) run.SetValue(appName, keyValue);
+                        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
+                        {
+                            run.DeleteValue(appName);
+                            run.SetValue(appName, keyValue);
+                        }
                     }
                     break;
                 case "OFF":
