@@ -339,11 +339,11 @@ namespace TelleRen {
         public void Init_location() {
             double Left_loc = Properties.Settings.Default.Window_Left;
             double Top_Loc = Properties.Settings.Default.Window_Top;
-            double Windown_Height = Properties.Settings.Default.Window_Height;
+            double Window_Height = Properties.Settings.Default.Window_Height;
             // Pos_Free uses the saved height and coordinates. Every other tag is recalculated from
             // the work area and the current Width.
             if (Properties.Settings.Default.Window_Position == "Pos_Free") {
-                Height = Windown_Height;
+                Height = Window_Height;
                 Left = Left_loc;
                 Top = Top_Loc;
             } else {
@@ -709,7 +709,7 @@ namespace TelleRen {
             Broadcast_All("StartPing", new object[] { false });
         }
 
-        public void SendNotificaion(string Title, bool Connected) {
+        public void SendNotification(string Title, bool Connected) {
             if (Connected == true) {
                 notifyIcon.BalloonTipTitle = "Connected";
                 notifyIcon.BalloonTipText = Title;

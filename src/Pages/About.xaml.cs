@@ -190,8 +190,8 @@ namespace TelleRen.Pages
 
                         if (appversion.CompareTo(installedversion) < 0) //Outdated
                         {
-                            lable_updateMessage.Foreground = (System.Windows.Media.LinearGradientBrush)FindResource("RainbowBrush");
-                            lable_updateMessage.Content = updatemessage;
+                            label_updateMessage.Foreground = (System.Windows.Media.LinearGradientBrush)FindResource("RainbowBrush");
+                            label_updateMessage.Content = updatemessage;
                             Btn_Update.Content = "Download Update";
                             ((MainWindow)Application.Current.MainWindow).SnackBar_Update(updatemessage, double.Parse(updateduration));
                         }
@@ -202,7 +202,7 @@ namespace TelleRen.Pages
                                 ((MainWindow)Application.Current.MainWindow).Show_SnackBar("You are using the latest version of TelleRen ;)", 4);
                             }
 
-                            lable_updateMessage.Content = "You are using the latest version of TelleRen";
+                            label_updateMessage.Content = "You are using the latest version of TelleRen";
                             Btn_Update.Content = "Check For Update";
 
                         }
@@ -240,7 +240,7 @@ namespace TelleRen.Pages
                     }
                     else
                     {
-                        // Error: unbale to connect to server or something went wrong.
+                        // Error: unable to connect to server or something went wrong.
 
                         if (Settings.Default.UpdateNotify)
                         {

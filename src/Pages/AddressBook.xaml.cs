@@ -24,7 +24,7 @@ namespace TelleRen.Pages
         MainWindow mw = (MainWindow)Application.Current.MainWindow;
         private DispatcherTimer timer = new DispatcherTimer();
         private int SlotID;
-        private bool Proccess_isRunning;
+        private bool Process_isRunning;
         private int Pending_Ping = 0;
 
         private List<AddressBook_ItemTemplate> List_DNS = new List<AddressBook_ItemTemplate>();
@@ -41,7 +41,7 @@ namespace TelleRen.Pages
             worker.WorkerSupportsCancellation = true;
             worker.RunWorkerCompleted += worker_WorkCompleted;
             timer.Interval = TimeSpan.FromMilliseconds(500);
-            timer.Tick += timerTIck;
+            timer.Tick += timerTick;
             worker.RunWorkerAsync();
         }
 
@@ -369,8 +369,8 @@ namespace TelleRen.Pages
                 AddressList_WOW
             };
 
-            // The timer starts before any ping is sent. It cannot stop early, because timerTIck
-            // also waits for Proccess_isRunning, which is set only after every send has been
+            // The timer starts before any ping is sent. It cannot stop early, because timerTick
+            // also waits for Process_isRunning, which is set only after every send has been
             // issued.
             timer.Start();
 
@@ -391,7 +391,7 @@ namespace TelleRen.Pages
             MaterialDesignThemes.Wpf.ButtonProgressAssist.SetIsIndeterminate(Btn_RefreshPing, true);
             // This is set last, so the button resets only after all rows were sent and all counted
             // replies have come back.
-            Proccess_isRunning = true;
+            Process_isRunning = true;
 
         }
 
@@ -442,11 +442,11 @@ namespace TelleRen.Pages
             }
         }
 
-        private void timerTIck(object sender, EventArgs e)
+        private void timerTick(object sender, EventArgs e)
         {
-            if (Pending_Ping == 0 && Proccess_isRunning)
+            if (Pending_Ping == 0 && Process_isRunning)
             {
-                Proccess_isRunning = false;
+                Process_isRunning = false;
                 Btn_RefreshPing.Content = "Refresh Ping";
                 timer.Stop();
                 MaterialDesignThemes.Wpf.ButtonProgressAssist.SetIsIndeterminate(Btn_RefreshPing, false);

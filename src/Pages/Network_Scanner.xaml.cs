@@ -24,9 +24,9 @@ namespace TelleRen.Pages
     public partial class Network_Scanner : UserControl
     {
         bool WeHave_Network = false;
-        bool Proccess_isRunning = false;
+        bool Process_isRunning = false;
         bool ShowScanResult = false;
-        bool AllPocketsSended = false;
+        bool AllPacketsSent = false;
 
         List<string> ONLINE_Users = new List<string>();
         string Target_IP = "";
@@ -55,7 +55,7 @@ namespace TelleRen.Pages
             // DispatcherTimer setup
             InitializeComponent();
             timer.Interval = TimeSpan.FromMilliseconds(500);
-            timer.Tick += timerTIck;
+            timer.Tick += timerTick;
             worker.RunWorkerAsync();
         }
 
@@ -106,9 +106,9 @@ namespace TelleRen.Pages
                     Pending_Job = 0;
                 }
                 Devices_Count = 0;
-                AllPocketsSended = false;
+                AllPacketsSent = false;
                 List_Network_Watcher.Items.Clear();
-                Proccess_isRunning = true;
+                Process_isRunning = true;
 
                 //Show ProgressBar
                 Scan_ProgressBar.Visibility = Visibility.Visible;
@@ -133,9 +133,9 @@ namespace TelleRen.Pages
                 Scan_Round++;
                 Pending_Job = 0;
             }
-            Proccess_isRunning = false;
+            Process_isRunning = false;
             ShowScanResult = true;
-            AllPocketsSended = true;
+            AllPacketsSent = true;
 
 
             //Hide ProgressBar
@@ -203,7 +203,7 @@ namespace TelleRen.Pages
             var btnText = btn.Content.ToString();
             var ipText = btn.Tag.ToString();
 
-            if (Proccess_isRunning == false)
+            if (Process_isRunning == false)
             {
                 if (btnText == "Refresh Network List")
                 {
@@ -282,17 +282,17 @@ namespace TelleRen.Pages
 
                     // Checked after every address so that unchecking the button stops the burst
                     // within one address.
-                    if (Proccess_isRunning == false)
+                    if (Process_isRunning == false)
                         return;
                 }
 
-                if (Proccess_isRunning == false)
+                if (Process_isRunning == false)
                     return;
             }
 
             // The timer treats the scan as finished only when this is true and Pending_Job is
             // zero.
-            AllPocketsSended = true;
+            AllPacketsSent = true;
         }
 
         private void sendPing(string address)
@@ -304,7 +304,7 @@ namespace TelleRen.Pages
                 pingSender.Dispose();
                 // A reply that comes back after the scan is stopped is dropped, so a stopped scan
                 // adds no more rows.
-                if (Proccess_isRunning == true)
+                if (Process_isRunning == true)
                 {
                     if (sender.Reply is PingReply reply && reply.Status == IPStatus.Success)
                     {
@@ -329,11 +329,11 @@ namespace TelleRen.Pages
             pingSender.SendAsync(address, 4000);
         }
 
-        private async void timerTIck(object sender, System.EventArgs e)
+        private async void timerTick(object sender, System.EventArgs e)
         {
-            // Both conditions are needed: AllPocketsSended alone would end the scan while replies
+            // Both conditions are needed: AllPacketsSent alone would end the scan while replies
             // are still being looked up.
-            if (Pending_Job == 0 && AllPocketsSended == true)
+            if (Pending_Job == 0 && AllPacketsSent == true)
             {
                 timer.Stop();
 
@@ -391,7 +391,7 @@ namespace TelleRen.Pages
 
             // Rows are added through the dispatcher because this method runs off the UI thread;
             // Devices_Count is also only changed there.
-            if (Proccess_isRunning == true)
+            if (Process_isRunning == true)
             {
                 Dispatcher.BeginInvoke((Action)(() =>
                 {

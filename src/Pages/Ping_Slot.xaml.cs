@@ -37,7 +37,7 @@ namespace TelleRen.Pages
         /// reply sets it.
         /// </summary>
         private long pingReply_ms, Average_ms, SuccessPing_Sum_ms, total_SuccessPing;
-        private long total_Timeout, timeou_Percent, total_PingSend, Min_ms;
+        private long total_Timeout, timeout_Percent, total_PingSend, Min_ms;
         private long Max_ms, Ttl;
         /// <summary>
         /// Each ping runs on this worker, so Ping.Send never blocks the UI thread.
@@ -280,7 +280,7 @@ namespace TelleRen.Pages
 
             if (PingPanel_Enabled)
             {
-                ping__slot.Visibility = Visibility.Visible;
+                ping_slot.Visibility = Visibility.Visible;
                 if (Ping_Start)
                 {
                     PingResult_Box.Cursor = Cursors.Arrow;
@@ -292,7 +292,7 @@ namespace TelleRen.Pages
             }
             else
             {
-                ping__slot.Visibility = Visibility.Collapsed;
+                ping_slot.Visibility = Visibility.Collapsed;
                 // A disabled panel is hidden, reset and stopped, so it keeps no stale totals.
                 Reset_Slot();
                 timer_Ping.Stop();
@@ -410,7 +410,7 @@ namespace TelleRen.Pages
                             // from print or from Calculate_Results, so recovery is announced.
                             if (Timeout_inRow > 4 && ConnectionLost_Notify_Enabled)
                             {
-                                mw.SendNotificaion(label_desc.Content.ToString(), true);
+                                mw.SendNotification(label_desc.Content.ToString(), true);
                             }
                             Timeout_inRow = 0;
                         }
@@ -605,7 +605,7 @@ namespace TelleRen.Pages
         /// Appends one line to the live box and also handles notifications. Nothing happens while
         /// PingStart is false.
         /// </summary>
-        private void print(string matn, Brush Color, double FontSize, bool Success)
+        private void print(string text, Brush Color, double FontSize, bool Success)
         {
             if (PingStart)
             {
@@ -614,14 +614,14 @@ namespace TelleRen.Pages
                 // begin with an empty line.
                 if (FirstLine_isEmpty)
                 {
-                    textRange.Text = matn;
+                    textRange.Text = text;
                     FirstLine_isEmpty = false;
                 }
                 else
                 {
                     // Each appended line break creates a new Paragraph block. Clean_PingBox counts
                     // these blocks to measure lines.
-                    textRange.Text = "\r\n" + matn;
+                    textRange.Text = "\r\n" + text;
                 }
                 textRange.ApplyPropertyValue(TextElement.ForegroundProperty, Color);
                 textRange.ApplyPropertyValue(TextElement.FontSizeProperty, FontSize);
@@ -632,7 +632,7 @@ namespace TelleRen.Pages
                 {
                     if (Timeout_inRow > 4 && ConnectionLost_Notify_Enabled)
                     {
-                        mw.SendNotificaion(label_desc.Content.ToString(), true);
+                        mw.SendNotification(label_desc.Content.ToString(), true);
                     }
                     Timeout_inRow = 0;
                     return;
@@ -642,7 +642,7 @@ namespace TelleRen.Pages
                 // count then goes past 4.
                 if (Timeout_inRow == 4 && ConnectionLost_Notify_Enabled)
                 {
-                    mw.SendNotificaion(label_desc.Content.ToString(), false);
+                    mw.SendNotification(label_desc.Content.ToString(), false);
                 }
             }
         }
@@ -677,13 +677,13 @@ namespace TelleRen.Pages
                     // Decimal division by zero throws when nothing was sent. Math.Round on a
                     // decimal rounds half to even. Example: 3 timeouts out of 40 sent is 7.5%,
                     // which rounds to 8.
-                    timeou_Percent = (long)Math.Round((decimal)total_Timeout / total_PingSend * 100);
-                    Label_Timeout.Content = total_Timeout + " (" + timeou_Percent + "%)";
+                    timeout_Percent = (long)Math.Round((decimal)total_Timeout / total_PingSend * 100);
+                    Label_Timeout.Content = total_Timeout + " (" + timeout_Percent + "%)";
                 }
                 catch (Exception)
                 {
-                    timeou_Percent = 0L;
-                    Label_Timeout.Content = total_Timeout + " (" + timeou_Percent + "%)";
+                    timeout_Percent = 0L;
+                    Label_Timeout.Content = total_Timeout + " (" + timeout_Percent + "%)";
                 }
 
                 Label_TTL.Content = Ttl;
@@ -702,7 +702,7 @@ namespace TelleRen.Pages
                             long temp = Average_ms;
                             if (1L <= temp && temp <= 99L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 // These ranges overlap at their edges, and the first match wins.
                                 // Example: exactly 3% loss is Excellent, and exactly 5% is Good.
                                 if (0L <= temp2 && temp2 <= 3L)
@@ -732,7 +732,7 @@ namespace TelleRen.Pages
                             }
                             else if (100L <= Average_ms && Average_ms <= 150L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 if (temp2 < 6L)
                                 {
                                     Label_ConnectionQuality.Content = "Good";
@@ -754,7 +754,7 @@ namespace TelleRen.Pages
                             }
                             else if (150L <= Average_ms && Average_ms <= 250L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 if (temp2 < 10L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
@@ -770,7 +770,7 @@ namespace TelleRen.Pages
                             }
                             else if (Average_ms > 250L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 if (temp2 < 10L)
                                 {
                                     Label_ConnectionQuality.Content = "Weak";
@@ -792,7 +792,7 @@ namespace TelleRen.Pages
                             long temp = Average_ms;
                             if (temp == 0L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 switch (temp2)
                                 {
                                     case 0L:
@@ -827,7 +827,7 @@ namespace TelleRen.Pages
                             }
                             else if (temp == 1L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 if (temp2 < 2L)
                                 {
                                     Label_ConnectionQuality.Content = "Good";
@@ -849,7 +849,7 @@ namespace TelleRen.Pages
                             }
                             else if (2L <= Average_ms && Average_ms <= 4L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 if (temp2 <= 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
@@ -865,7 +865,7 @@ namespace TelleRen.Pages
                             }
                             else if (Average_ms > 4L)
                             {
-                                long temp2 = timeou_Percent;
+                                long temp2 = timeout_Percent;
                                 if (temp2 <= 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Weak";
@@ -888,7 +888,7 @@ namespace TelleRen.Pages
                         // count is exactly 4 at a tick.
                         if (!ShowRealTime_Ping_Box && Timeout_inRow == 4 && ConnectionLost_Notify_Enabled)
                         {
-                            mw.SendNotificaion(label_desc.Content.ToString(), false);
+                            mw.SendNotification(label_desc.Content.ToString(), false);
                         }
                         Label_ConnectionQuality.Content = "Disconnect";
                         Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Red);
@@ -985,7 +985,7 @@ namespace TelleRen.Pages
             FirstLine_isEmpty = true;
             Timeout_inRow = 0;
             pingReply_ms = (Average_ms = (SuccessPing_Sum_ms = (total_SuccessPing = 0L)));
-            total_Timeout = (timeou_Percent = (total_PingSend = 0L));
+            total_Timeout = (timeout_Percent = (total_PingSend = 0L));
             Min_ms = (Max_ms = (Ttl = 0L));
             PingResult_Box.Document.Blocks.Clear();
         }
