@@ -82,7 +82,7 @@ namespace TelleRen {
 
         public bool StartMinimized = false;
         public bool Startup_Completed = false;
-        public int Online_Slot;
+        public int Online_Slot_Count;
         bool DisableMenu = true;
 
         bool Set_Pos_Completed = false;
@@ -158,7 +158,7 @@ namespace TelleRen {
             GridMain.Children.Clear();
             GridMain.Children.Add(UC_Ping);
             // DisableMenu stops ListViewMenu_SelectionChanged from swapping pages or starting
-            // Change_pos_methodA while the first item is selected in code.
+            // Change_pos_OnWidthChange while the first item is selected in code.
             DisableMenu = true;
             ListViewMenu.SelectedIndex = 0;
             DisableMenu = false;
@@ -321,9 +321,9 @@ namespace TelleRen {
         public void ShowTelleRen() {
             Show();
             WindowState = WindowState.Normal;
-            // When Online_Slot is 4, the saved docked position is applied again each time the
-            // window is shown, but only after the first render.
-            if (Online_Slot == 4) {
+            // When Online_Slot_Count is 4, the saved docked position is applied again each time
+            // the window is shown, but only after the first render.
+            if (Online_Slot_Count == 4) {
                 // NOTE: Position 4 for opening transition bug
                 if (Startup_Completed == true) {
                     Set_Position(Properties.Settings.Default.Window_Position);
@@ -443,8 +443,8 @@ namespace TelleRen {
                 WindowState = WindowState.Minimized;
                 Hide();
             } else {
-                Console.WriteLine("Online_Slot: " + Online_Slot.ToString());
-                if (Online_Slot == 4) {
+                Console.WriteLine("Online_Slot_Count: " + Online_Slot_Count.ToString());
+                if (Online_Slot_Count == 4) {
                     // NOTE: Position 4 for opening transition bug
                     GridMain.Children.Clear();
                     GridMain.Children.Add(UC_Ping);
@@ -461,7 +461,7 @@ namespace TelleRen {
                     DisableMenu = true;
                     ListViewMenu.SelectedIndex = 0;
                     Set_Pos_Completed = false;
-                    Change_pos_methodA(old_width);
+                    Change_pos_OnWidthChange(old_width);
                     DisableMenu = false;
 
                     // This polls Set_Pos_Completed for up to 1500 one-millisecond delays, which is
@@ -504,15 +504,15 @@ namespace TelleRen {
         }
 
         /// <summary>
-        /// Online_Slot is a count of active panels from 0 to 4, not a panel index.
+        /// Online_Slot_Count is a count of active panels from 0 to 4, not a panel index.
         /// </summary>
         public void Check_Online_Slots() {
             // 0 - Nothing, 1 - Panel1, 2 - Panel2, 3 - Panel3, 4 - Panel4
-            Online_Slot = 0;
-            if (Properties.Settings.Default.Panel_1_Active == true) { Online_Slot++; }
-            if (Properties.Settings.Default.Panel_2_Active == true) { Online_Slot++; }
-            if (Properties.Settings.Default.Panel_3_Active == true) { Online_Slot++; }
-            if (Properties.Settings.Default.Panel_4_Active == true) { Online_Slot++; }
+            Online_Slot_Count = 0;
+            if (Properties.Settings.Default.Panel_1_Active == true) { Online_Slot_Count++; }
+            if (Properties.Settings.Default.Panel_2_Active == true) { Online_Slot_Count++; }
+            if (Properties.Settings.Default.Panel_3_Active == true) { Online_Slot_Count++; }
+            if (Properties.Settings.Default.Panel_4_Active == true) { Online_Slot_Count++; }
         }
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace TelleRen {
                     Top = 0;
                     // Right-aligned and centred positions depend on the current Width. They must
                     // be recalculated whenever the content width changes, which is the job of
-                    // Change_pos_methodA.
+                    // Change_pos_OnWidthChange.
                     Left = SystemParameters.WorkArea.Width - this.Width;
                     this.Height = SystemParameters.WorkArea.Height;
                     break;
@@ -579,7 +579,7 @@ namespace TelleRen {
         /// This waits up to 1000 one-millisecond delays for SizeToContent to change Width from w,
         /// then re-applies the saved position. If the width never changes, nothing happens.
         /// </summary>
-        public async void Change_pos_methodA(double w) {
+        public async void Change_pos_OnWidthChange(double w) {
             // Right align TopRight, BottomRight, RightEdge
             for (int i = 0; i < 1000; i++) {
                 if (w != this.Width) {
@@ -687,7 +687,7 @@ namespace TelleRen {
                 }
                 // Switching pages can change the content width, and right-aligned or centred docks
                 // must then be placed again.
-                Change_pos_methodA(old_width);
+                Change_pos_OnWidthChange(old_width);
                 await Task.Delay(100);
                 System.Windows.Input.Keyboard.ClearFocus();
             }
@@ -813,7 +813,7 @@ namespace TelleRen {
             UC_IPPicker.GetType().GetMethod("Start_RefreshPing").Invoke(UC_IPPicker, arg);
             GridMain.Children.Clear();
             GridMain.Children.Add(UC_IPPicker);
-            Change_pos_methodA(old_width);
+            Change_pos_OnWidthChange(old_width);
         }
 
         public void AddressPicker_Result(int Slot_ID, bool Successful, string ip, string desc) {
@@ -851,7 +851,7 @@ namespace TelleRen {
                 GridMain.Children.Clear();
                 GridMain.Children.Add(UC_Ping);
             }
-            Change_pos_methodA(old_width);
+            Change_pos_OnWidthChange(old_width);
         }
 
 

@@ -121,8 +121,8 @@ namespace TelleRen
             MainWindow mainWindow = new MainWindow();
             if (isMinimized)
             {
-                TelleRenHost trackHost = new TelleRenHost();
-                trackHost.Show();
+                TelleRenHost trayHost = new TelleRenHost();
+                trayHost.Show();
             }
             else
             {

@@ -584,7 +584,7 @@ namespace TelleRen
                 }
 
                 Properties.Settings.Default.Save();
-                RefreshSettings_Stage_1();
+                RefreshSettings();
             }
         }
 
@@ -648,7 +648,7 @@ namespace TelleRen
                         break;
                 }
                 Properties.Settings.Default.Save();
-                this.RefreshSettings_Stage_1();
+                this.RefreshSettings();
 
                 // Index 0 is OFF on panel lists. If panels 1 to 3 are all off, panel 1 is switched
                 // back on, which re-enters this handler and saves it.
@@ -722,7 +722,7 @@ namespace TelleRen
                         break;
                 }
                 Properties.Settings.Default.Save();
-                this.RefreshSettings_Stage_1();
+                this.RefreshSettings();
             }
         }
 
@@ -855,7 +855,7 @@ namespace TelleRen
             }
         }
 
-        private void RefreshSettings_Stage_1()
+        private void RefreshSettings()
         {
             mw.Request_RefreshSettings();
         }

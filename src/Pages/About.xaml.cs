@@ -66,14 +66,14 @@ namespace TelleRen.Pages
             ManagementClass cpumc = new ManagementClass("Win32_Processor");
             ManagementObjectCollection cpumcc = cpumc.GetInstances();
 
-            ManagementClass winmc = new ManagementClass("Win32_BaseBoard");
-            ManagementObjectCollection winmcc = winmc.GetInstances();
+            ManagementClass boardmc = new ManagementClass("Win32_BaseBoard");
+            ManagementObjectCollection boardmcc = boardmc.GetInstances();
 
             OS_Version = Environment.OSVersion.ToString();
             
             OS_ReleaseID = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ReleaseId", "Unknown").ToString();
 
-            foreach (ManagementObject mo in winmcc)
+            foreach (ManagementObject mo in boardmcc)
             {
                 MB_SerialNumber = mo.Properties["SerialNumber"].Value.ToString();
             };
@@ -114,8 +114,8 @@ namespace TelleRen.Pages
 
             cpumcc.Dispose();
             cpumc.Dispose();
-            winmcc.Dispose();
-            winmc.Dispose();
+            boardmcc.Dispose();
+            boardmc.Dispose();
         }
 
         private void worker_WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -186,9 +186,9 @@ namespace TelleRen.Pages
 
                         Version appversion = new Version(Assembly.GetExecutingAssembly().GetName().Version.Major.ToString() + "." + Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString());
 
-                        Version installedversion = new Version(version);
+                        Version latestversion = new Version(version);
 
-                        if (appversion.CompareTo(installedversion) < 0) //Outdated
+                        if (appversion.CompareTo(latestversion) < 0) //Outdated
                         {
                             label_updateMessage.Foreground = (System.Windows.Media.LinearGradientBrush)FindResource("RainbowBrush");
                             label_updateMessage.Content = updatemessage;
@@ -234,8 +234,8 @@ namespace TelleRen.Pages
                         //Show Message1
                         if (systemmessage1 == "true")
                         {
-                            SystemMessage1_RichTextBox.Text = Systemmessage1_content;
-                            SystemMessage1_RichTextBox.Visibility = Visibility.Visible;
+                            SystemMessage1_TextBlock.Text = Systemmessage1_content;
+                            SystemMessage1_TextBlock.Visibility = Visibility.Visible;
                         }
                     }
                     else
@@ -323,7 +323,7 @@ namespace TelleRen.Pages
                 ((MainWindow)Application.Current.MainWindow).Snackbar_Show("Downloading...", 3);
                 Btn_Update.IsEnabled = false;
                 Btn_Update.Content = "Downloading...";
-                string path7 = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Updatefilename);
+                string updateFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Updatefilename);
 
                 Download_ProgressBar.Visibility = Visibility.Visible;
                 Download_ProgressBar_Text.Visibility = Visibility.Visible;
@@ -333,7 +333,7 @@ namespace TelleRen.Pages
                 wc.DownloadProgressChanged += DownloadProgressChanged;
                 wc.DownloadFileCompleted += DownloadCompleted;
                 
-                wc.DownloadFileAsync(new Uri(updatelink), path7);
+                wc.DownloadFileAsync(new Uri(updatelink), updateFilePath);
             }
             else
             {
@@ -370,11 +370,11 @@ namespace TelleRen.Pages
             Btn_Update.Content = "Installing...";
             await Task.Delay(1000);
                         
-            string path7 = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Updatefilename);
+            string updateFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Updatefilename);
 
             try
             {
-                Process.Start(path7);
+                Process.Start(updateFilePath);
             }
             catch (Exception)
             {

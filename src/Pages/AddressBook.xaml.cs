@@ -59,9 +59,9 @@ namespace TelleRen.Pages
         /// </summary>
         private void worker_WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            for (int tU = 0; tU < List_DNS.Count; tU++)
+            for (int i = 0; i < List_DNS.Count; i++)
             {
-                AddressList_DNS.Items.Add(List_DNS[tU]);
+                AddressList_DNS.Items.Add(List_DNS[i]);
             }
 
             // With no detected gateway, the router list still gets one row, the fallback
@@ -97,14 +97,14 @@ namespace TelleRen.Pages
                 }); ;
             }
 
-            for (int tU = 0; tU < List_DOTA2.Count; tU++)
+            for (int i = 0; i < List_DOTA2.Count; i++)
             {
-                AddressList_Dota2.Items.Add(List_DOTA2[tU]);
+                AddressList_Dota2.Items.Add(List_DOTA2[i]);
             }
 
-            for (int tU = 0; tU < List_WOW.Count; tU++)
+            for (int i = 0; i < List_WOW.Count; i++)
             {
-                AddressList_WOW.Items.Add(List_WOW[tU]);
+                AddressList_WOW.Items.Add(List_WOW[i]);
             }
 
             // The first refresh uses slot 0. Later clicks reuse whatever slot was last set.
@@ -180,8 +180,8 @@ namespace TelleRen.Pages
                 AddressList_User.Items.Clear();
                 // If the setting is empty or not valid JSON, this throws or yields null. The catch
                 // then leaves the user list empty.
-                List<AddressBook_ItemTemplate> objectToSerialize2 = JsonConvert.DeserializeObject<List<AddressBook_ItemTemplate>>(Settings.Default.UserAddressBook);
-                foreach (AddressBook_ItemTemplate item in objectToSerialize2)
+                List<AddressBook_ItemTemplate> userList = JsonConvert.DeserializeObject<List<AddressBook_ItemTemplate>>(Settings.Default.UserAddressBook);
+                foreach (AddressBook_ItemTemplate item in userList)
                 {
                     AddressList_User.Items.Add(item);
                 }
@@ -216,9 +216,9 @@ namespace TelleRen.Pages
             // The index in the ListView matches the index in the saved JSON list, because
             // Remake_AddressList_User fills the view from that same JSON in the same order.
             int Posi = AddressList_User.Items.IndexOf(item);
-            List<AddressBook_ItemTemplate> objectToSerialize2 = JsonConvert.DeserializeObject<List<AddressBook_ItemTemplate>>(Settings.Default.UserAddressBook);
-            objectToSerialize2.RemoveAt(Posi);
-            SaveList(objectToSerialize2);
+            List<AddressBook_ItemTemplate> userList = JsonConvert.DeserializeObject<List<AddressBook_ItemTemplate>>(Settings.Default.UserAddressBook);
+            userList.RemoveAt(Posi);
+            SaveList(userList);
             // The view is rebuilt from the saved setting, so it matches what was just stored.
             Remake_AddressList_User();
         }
