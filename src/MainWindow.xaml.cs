@@ -96,7 +96,6 @@ namespace TelleRen {
             } else if (winVer == 8) {
                 AllowsTransparency = true;
             } else if (winVer == 81) {
-                winVer = 81;
                 AllowsTransparency = true;
             }
 
@@ -357,7 +356,7 @@ namespace TelleRen {
             // The new height is the distance from the window top to the cursor, in screen
             // coordinates. For example, with Top 100 and the cursor at Y 450 the height becomes
             // 350. Anything under MinHeight, which is 300, is clamped to 300.
-            double New_Height = loc_start.Y - double.Parse(Top.ToString());
+            double New_Height = loc_start.Y - Top;
             if (New_Height < MinHeight) {
                 Height = MinHeight;
             } else {

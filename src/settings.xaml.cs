@@ -45,7 +45,7 @@ namespace TelleRen
         /// Captured when the page is constructed, so Application.MainWindow must already be a
         /// MainWindow by then.
         /// </summary>
-        private MainWindow mw = ((MainWindow)System.Windows.Application.Current.MainWindow);
+        private MainWindow mw = (MainWindow)System.Windows.Application.Current.MainWindow;
 
         public Settings_Page()
         {
@@ -74,8 +74,7 @@ namespace TelleRen
             // On Windows 8 and 8.1 blur is forced off and saved, and its controls are disabled.
             // Selecting item 1 ("OFF") still raises the blur handler, but that handler does
             // nothing until SourceInitialize_Completed is set.
-            int winversion = mw.winVer;
-            if (winversion == 8 || winversion == 81)
+            if (mw.winVer == 8 || mw.winVer == 81)
             {
                 Properties.Settings.Default.window_blur = false;
                 Properties.Settings.Default.Save();
@@ -114,7 +113,7 @@ namespace TelleRen
             // against.
             for (int x = 0; x < this.color_palette.Items.Count; x++)
             {
-                if (this.color_palette.Items.GetItemAt(x).ToString() == Accent_Color_Hex.ToString())
+                if (this.color_palette.Items.GetItemAt(x).ToString() == Accent_Color_Hex)
                 {
                     this.color_palette.SelectedItem = this.color_palette.Items.GetItemAt(x);
                     found_it = true;
@@ -310,8 +309,6 @@ namespace TelleRen
                 return;
             }
 
-            MainWindow mw = ((MainWindow)System.Windows.Application.Current.MainWindow);
-
             System.Drawing.Color mix_color = MediatoDrawing_Color(Get_Primary_Color());
             // Stays at 255 if a tag matches no case. In that case window_transparency is also left
             // unchanged.
@@ -363,7 +360,7 @@ namespace TelleRen
 
             // Skipped until the main window finished SourceInitialize, so the selection made
             // during LoadSettings neither prompts nor restarts.
-            if (((MainWindow)System.Windows.Application.Current.MainWindow).SourceInitialize_Completed)
+            if (mw.SourceInitialize_Completed)
             {
                 var result = await MaterialDesignThemes.Wpf.DialogHost.Show(new Dialog_Confirm(new TextInputDialogViewModel() { AffirmativeButtonText = "RESTART APP", NegativeButtonText = "CANCEL", Message = "Application need to restart to apply this setting." }), "MainDialogHost");
 
@@ -410,10 +407,9 @@ namespace TelleRen
                 return;
             }
 
-            MainWindow mw = ((MainWindow)System.Windows.Application.Current.MainWindow);
             // Converts the stored percentage to a byte alpha. Example: 70 gives 70*255/100 = 178,
             // which matches the value hard-coded in Transparency_SelectionChanged.
-            byte transparency_level = (byte)(((int)Properties.Settings.Default.window_transparency) * 255 / 100);
+            byte transparency_level = (byte)(Properties.Settings.Default.window_transparency * 255 / 100);
 
             switch (((ListBoxItem)(sender as ListBox).SelectedItem).Tag.ToString())
             {
@@ -564,10 +560,10 @@ namespace TelleRen
             if (Startup_Completed == true)
             {
                 TextBox tb = sender as TextBox;
-                string text = tb.Text.ToString();
+                string text = tb.Text;
                 // Matches by x:Name, so renaming a TextBox in the XAML silently stops it from
                 // saving.
-                switch (tb.Name.ToString())
+                switch (tb.Name)
                 {
                     case "TextBox_PanelName_1":
                         Properties.Settings.Default.PanelName_1 = text;
@@ -612,7 +608,7 @@ namespace TelleRen
                         break;
                 }
 
-                string sender_name = (sender as ListBox).Name.ToString();
+                string sender_name = (sender as ListBox).Name;
                 // Dispatches on x:Name. A new toggle needs a case here as well as a setting.
                 switch (sender_name)
                 {
@@ -693,7 +689,7 @@ namespace TelleRen
                         break;
                 }
 
-                string sender_name = (sender as ListBox).Name.ToString();
+                string sender_name = (sender as ListBox).Name;
                 switch (sender_name)
                 {
                     case "Panel_1_PingRate":
@@ -735,9 +731,9 @@ namespace TelleRen
                 return;
             }
 
-            string appName = Assembly.GetExecutingAssembly().GetName().Name.ToString();
+            string appName = Assembly.GetExecutingAssembly().GetName().Name;
             // Appends the /Minimized argument, presumably for the main window to read.
-            string keyValue = Assembly.GetExecutingAssembly().Location.ToString() + " /Minimized";
+            string keyValue = Assembly.GetExecutingAssembly().Location + " /Minimized";
             // Reading a missing value with a null default returns null, which is the "not
             // registered" test.
             string keyCheck = (string)Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", appName, null);

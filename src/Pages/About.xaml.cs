@@ -110,7 +110,7 @@ namespace TelleRen.Pages
             DateTime dateTime = new FileInfo(Assembly.GetExecutingAssembly().Location).LastWriteTime;
             Installation_Date = new DateTimeOffset(dateTime).ToUnixTimeSeconds().ToString().Trim();
             App_Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            MachineName = Environment.MachineName.ToString().Trim();
+            MachineName = Environment.MachineName.Trim();
 
             cpumcc.Dispose();
             cpumc.Dispose();
@@ -353,7 +353,7 @@ namespace TelleRen.Pages
         {
             Download_ProgressBar.Visibility = Visibility.Collapsed;
 
-            var mw = ((MainWindow)Application.Current.MainWindow);
+            var mw = (MainWindow)Application.Current.MainWindow;
             // A failed or cancelled download leaves no whole file to run.
             if (e.Error != null || e.Cancelled)
             {

@@ -50,7 +50,7 @@ namespace TelleRen.Pages
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            gwList = (Auto_Detect_IP());
+            gwList = Auto_Detect_IP();
             Populate_Lists();
         }
 
@@ -76,7 +76,7 @@ namespace TelleRen.Pages
                         {
                             IP = gwList[i].InterfaceIP,
                             Description = "Router IP (Auto Detect)"
-                        }); ;
+                        });
                     }
                     else
                     {
@@ -84,7 +84,7 @@ namespace TelleRen.Pages
                         {
                             IP = gwList[i].InterfaceIP,
                             Description = "Avaiable Gateway"
-                        }); ;
+                        });
                     }
                 }
             }
@@ -94,7 +94,7 @@ namespace TelleRen.Pages
                 {
                     IP = "192.168.1.1",
                     Description = "Default Gateway"
-                }); ;
+                });
             }
 
             for (int i = 0; i < List_DOTA2.Count; i++)
@@ -197,7 +197,7 @@ namespace TelleRen.Pages
         /// </summary>
         public static void SaveList(List<AddressBook_ItemTemplate> objectToWrite)
         {
-            string output = JsonConvert.SerializeObject((objectToWrite));
+            string output = JsonConvert.SerializeObject(objectToWrite);
             Settings.Default.UserAddressBook = output;
             Settings.Default.Save();
         }
@@ -211,7 +211,7 @@ namespace TelleRen.Pages
 
         private void btn_RemoveItem(object sender, RoutedEventArgs e)
         {
-            FrameworkElement fw = (sender as FrameworkElement);
+            FrameworkElement fw = sender as FrameworkElement;
             object item = fw.DataContext;
             // The index in the ListView matches the index in the saved JSON list, because
             // Remake_AddressList_User fills the view from that same JSON in the same order.
@@ -228,10 +228,9 @@ namespace TelleRen.Pages
             try
             {
                 ListView masterList = (ListView)sender;
-                AddressBook_ItemTemplate x = ((AddressBook_ItemTemplate)masterList.SelectedItem);
+                AddressBook_ItemTemplate x = (AddressBook_ItemTemplate)masterList.SelectedItem;
                 string IP = x.IP;
                 string Des = x.Description;
-                MainWindow mw = (MainWindow)Application.Current.MainWindow;
                 // SlotID is the slot given to the last Start_RefreshPing call, so the picked
                 // address goes back to that slot.
                 mw.AddressPicker_Result(SlotID, true, IP, Des);
@@ -285,7 +284,7 @@ namespace TelleRen.Pages
                                             else
                                             {
                                                 list.Insert(0,new InterfaceData(
-                                                           networkInterface.Description.ToString(),
+                                                           networkInterface.Description,
                                                            a.Address.ToString(),
                                                            networkInterface.GetPhysicalAddress().ToString()
                                                         ));
@@ -378,7 +377,7 @@ namespace TelleRen.Pages
             {
                 for (int i = 0; i < li.Items.Count; i++)
                 {
-                    AddressBook_ItemTemplate x = ((AddressBook_ItemTemplate)li.Items[i]);
+                    AddressBook_ItemTemplate x = (AddressBook_ItemTemplate)li.Items[i];
                     // Each send is awaited before the next one starts, so i is read while it still
                     // names this row. Only the send is sequential; the replies arrive later and in
                     // any order.

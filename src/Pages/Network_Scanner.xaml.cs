@@ -65,13 +65,9 @@ namespace TelleRen.Pages
             // UI thread.
             gwList = AddressBook.Auto_Detect_IP();
 
-            Assembly _assembly;
-            StreamReader _textStreamReader;
-
             var resourceName = "TelleRen.Resources.MAC_DATABASE.json";
-            _assembly = Assembly.GetExecutingAssembly();
-            _textStreamReader = new StreamReader(_assembly.GetManifestResourceStream(resourceName));
-            string manufactureList = _textStreamReader.ReadToEnd();
+            var textStreamReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName));
+            string manufactureList = textStreamReader.ReadToEnd();
             // The vendor table is loaded once at startup and is needed before any device lookup
             // uses MacDatabase.
             MacDatabase = JsonConvert.DeserializeObject<List<JsonObject>>(manufactureList);
@@ -277,7 +273,6 @@ namespace TelleRen.Pages
                     await Task.Run(() =>
                     {
                         sendPing(address);
-                        return;
                     });
 
                     // Checked after every address so that unchecking the button stops the burst
@@ -505,7 +500,7 @@ namespace TelleRen.Pages
                     {
                         if (j.Mac == mac)
                         {
-                            result = Convert.ToString(j.Info);
+                            result = j.Info;
                         }
                     }
                 }

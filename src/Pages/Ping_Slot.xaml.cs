@@ -155,25 +155,25 @@ namespace TelleRen.Pages
         /// </summary>
         private void btn_AddressPicker_Selected(object sender, RoutedEventArgs e)
         {
-            string ip = EditText_IP.Text.ToString();
-            string desc = EditText_Description.Text.ToString();
+            string ip = EditText_IP.Text;
+            string desc = EditText_Description.Text;
             if (Toggle_SaveUserIP.IsChecked == true)
             {
                 // A null or empty stored string yields null here, which the next check turns into
                 // an empty list.
-                List<AddressBook_ItemTemplate> temp = JsonConvert.DeserializeObject<List<AddressBook_ItemTemplate>>(Settings.Default.UserAddressBook);
-                if (temp == null)
+                List<AddressBook_ItemTemplate> userList = JsonConvert.DeserializeObject<List<AddressBook_ItemTemplate>>(Settings.Default.UserAddressBook);
+                if (userList == null)
                 {
-                    temp = new List<AddressBook_ItemTemplate>();
+                    userList = new List<AddressBook_ItemTemplate>();
                 }
-                temp.Add(new AddressBook_ItemTemplate()
+                userList.Add(new AddressBook_ItemTemplate()
                 {
                     IP = ip,
                     Description = desc
                 });
-                AddressBook.SaveList(temp);
+                AddressBook.SaveList(userList);
             }
-            ((MainWindow)System.Windows.Application.Current.MainWindow).AddressPicker_Result(slot_ID, true, ip, desc);
+            mw.AddressPicker_Result(slot_ID, true, ip, desc);
         }
         /// <summary>
         /// Pre-fills the editor with the address and description currently shown on the slot.
@@ -699,31 +699,29 @@ namespace TelleRen.Pages
                         // is effectively 11 to 99.
                         if (Average_ms > 10L)
                         {
-                            long temp = Average_ms;
-                            if (1L <= temp && temp <= 99L)
+                            if (1L <= Average_ms && Average_ms <= 99L)
                             {
-                                long temp2 = timeout_Percent;
                                 // These ranges overlap at their edges, and the first match wins.
                                 // Example: exactly 3% loss is Excellent, and exactly 5% is Good.
-                                if (0L <= temp2 && temp2 <= 3L)
+                                if (0L <= timeout_Percent && timeout_Percent <= 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Excellent";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Lime);
                                     return;
                                 }
-                                else if (3L <= temp2 && temp2 <= 5L)
+                                else if (3L <= timeout_Percent && timeout_Percent <= 5L)
                                 {
                                     Label_ConnectionQuality.Content = "Good";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chartreuse);
                                     return;
                                 }
-                                else if (5L <= temp2 && temp2 <= 9L)
+                                else if (5L <= timeout_Percent && timeout_Percent <= 9L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Gold);
                                     return;
                                 }
-                                else if (temp2 > 9L)
+                                else if (timeout_Percent > 9L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -732,20 +730,19 @@ namespace TelleRen.Pages
                             }
                             else if (100L <= Average_ms && Average_ms <= 150L)
                             {
-                                long temp2 = timeout_Percent;
-                                if (temp2 < 6L)
+                                if (timeout_Percent < 6L)
                                 {
                                     Label_ConnectionQuality.Content = "Good";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chartreuse);
                                     return;
                                 }
-                                else if (6L <= temp2 && temp2 <= 9L)
+                                else if (6L <= timeout_Percent && timeout_Percent <= 9L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Gold);
                                     return;
                                 }
-                                else if (temp2 > 9L)
+                                else if (timeout_Percent > 9L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -754,14 +751,13 @@ namespace TelleRen.Pages
                             }
                             else if (150L <= Average_ms && Average_ms <= 250L)
                             {
-                                long temp2 = timeout_Percent;
-                                if (temp2 < 10L)
+                                if (timeout_Percent < 10L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Gold);
                                     return;
                                 }
-                                else if (temp2 > 9L)
+                                else if (timeout_Percent > 9L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -770,14 +766,13 @@ namespace TelleRen.Pages
                             }
                             else if (Average_ms > 250L)
                             {
-                                long temp2 = timeout_Percent;
-                                if (temp2 < 10L)
+                                if (timeout_Percent < 10L)
                                 {
                                     Label_ConnectionQuality.Content = "Weak";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
                                     return;
                                 }
-                                else if (temp2 > 9L)
+                                else if (timeout_Percent > 9L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -789,11 +784,9 @@ namespace TelleRen.Pages
                         {
                             // Averages of 10 ms or less are judged more strictly on loss. An
                             // average of 0 means every reply took under 1 ms, or none succeeded.
-                            long temp = Average_ms;
-                            if (temp == 0L)
+                            if (Average_ms == 0L)
                             {
-                                long temp2 = timeout_Percent;
-                                switch (temp2)
+                                switch (timeout_Percent)
                                 {
                                     case 0L:
                                         Label_ConnectionQuality.Content = "Excellent";
@@ -810,13 +803,13 @@ namespace TelleRen.Pages
                                     default:
                                         // With an average of 0, a loss above 70% shows Disconnect
                                         // even though no failure is currently in a row.
-                                        if (3L <= temp2 && temp2 <= 70L)
+                                        if (3L <= timeout_Percent && timeout_Percent <= 70L)
                                         {
                                             Label_ConnectionQuality.Content = "Unstable";
                                             Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
                                             return;
                                         }
-                                        else if (temp2 > 70L)
+                                        else if (timeout_Percent > 70L)
                                         {
                                             Label_ConnectionQuality.Content = "Disconnect";
                                             Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Red);
@@ -825,22 +818,21 @@ namespace TelleRen.Pages
                                         break;
                                 }
                             }
-                            else if (temp == 1L)
+                            else if (Average_ms == 1L)
                             {
-                                long temp2 = timeout_Percent;
-                                if (temp2 < 2L)
+                                if (timeout_Percent < 2L)
                                 {
                                     Label_ConnectionQuality.Content = "Good";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chartreuse);
                                     return;
                                 }
-                                else if (temp2 == 2L)
+                                else if (timeout_Percent == 2L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Gold);
                                     return;
                                 }
-                                else if (temp2 > 2L)
+                                else if (timeout_Percent > 2L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -849,14 +841,13 @@ namespace TelleRen.Pages
                             }
                             else if (2L <= Average_ms && Average_ms <= 4L)
                             {
-                                long temp2 = timeout_Percent;
-                                if (temp2 <= 3L)
+                                if (timeout_Percent <= 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Fair";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Gold);
                                     return;
                                 }
-                                else if (temp2 > 3L)
+                                else if (timeout_Percent > 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -865,14 +856,13 @@ namespace TelleRen.Pages
                             }
                             else if (Average_ms > 4L)
                             {
-                                long temp2 = timeout_Percent;
-                                if (temp2 <= 3L)
+                                if (timeout_Percent <= 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Weak";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
                                     return;
                                 }
-                                else if (temp2 > 3L)
+                                else if (timeout_Percent > 3L)
                                 {
                                     Label_ConnectionQuality.Content = "Unstable";
                                     Label_ConnectionQuality.Foreground = new SolidColorBrush(Colors.Chocolate);
@@ -984,9 +974,9 @@ namespace TelleRen.Pages
 
             FirstLine_isEmpty = true;
             Timeout_inRow = 0;
-            pingReply_ms = (Average_ms = (SuccessPing_Sum_ms = (total_SuccessPing = 0L)));
-            total_Timeout = (timeout_Percent = (total_PingSend = 0L));
-            Min_ms = (Max_ms = (Ttl = 0L));
+            pingReply_ms = Average_ms = SuccessPing_Sum_ms = total_SuccessPing = 0L;
+            total_Timeout = timeout_Percent = total_PingSend = 0L;
+            Min_ms = Max_ms = Ttl = 0L;
             PingResult_Box.Document.Blocks.Clear();
         }
     }
