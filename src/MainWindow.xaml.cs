@@ -352,11 +352,11 @@ namespace TelleRen {
 
         DispatcherTimer Resize_Timer = new DispatcherTimer();
         private void Resize_Timer_TICK(object sender, EventArgs e) {
-            Point loc_start = PointToScreen(System.Windows.Input.Mouse.GetPosition(this));
+            Point cursor_loc = PointToScreen(System.Windows.Input.Mouse.GetPosition(this));
             // The new height is the distance from the window top to the cursor, in screen
             // coordinates. For example, with Top 100 and the cursor at Y 450 the height becomes
             // 350. Anything under MinHeight, which is 300, is clamped to 300.
-            double New_Height = loc_start.Y - Top;
+            double New_Height = cursor_loc.Y - Top;
             if (New_Height < MinHeight) {
                 Height = MinHeight;
             } else {

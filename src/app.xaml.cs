@@ -102,8 +102,8 @@ namespace TelleRen
             }
 
             // An old Run entry is removed; OpenSubKey needs write access (true) for DeleteValue.
-            var myKey = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "TelleRen", null);
-            if(myKey != null)
+            var runEntry = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "TelleRen", null);
+            if(runEntry != null)
             {
                 RegistryKey registry = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 registry.DeleteValue("TelleRen");

@@ -312,35 +312,35 @@ namespace TelleRen
             System.Drawing.Color mix_color = MediatoDrawing_Color(Get_Primary_Color());
             // Stays at 255 if a tag matches no case. In that case window_transparency is also left
             // unchanged.
-            byte int_transparency = 255;
+            byte transparency_level = 255;
             switch (((ListBoxItem)(sender as ListBox).SelectedItem).Tag as string)
             {
                 case "60":
                     // Each alpha is the percentage of 255, truncated. For example 60% gives 153
                     // and 90% gives 229. PrimaryColor_SelectionChanged derives the same bytes
                     // arithmetically, so both places must stay in agreement.
-                    int_transparency = 153;
+                    transparency_level = 153;
                     Properties.Settings.Default.window_transparency = 60;
                     break;
                 case "70":
-                    int_transparency = 178;
+                    transparency_level = 178;
                     Properties.Settings.Default.window_transparency = 70;
                     break;
                 case "80":
-                    int_transparency = 204;
+                    transparency_level = 204;
                     Properties.Settings.Default.window_transparency = 80;
                     break;
                 case "90":
-                    int_transparency = 229;
+                    transparency_level = 229;
                     Properties.Settings.Default.window_transparency = 90;
                     break;
                 case "100":
-                    int_transparency = 255;
+                    transparency_level = 255;
                     Properties.Settings.Default.window_transparency = 100;
                     break;
             }
 
-            mw.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(int_transparency, mix_color.R, mix_color.G, mix_color.B));
+            mw.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(transparency_level, mix_color.R, mix_color.G, mix_color.B));
             Properties.Settings.Default.Save();
 
             this.Apply_SecondaryColor();

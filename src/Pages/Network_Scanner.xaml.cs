@@ -67,10 +67,10 @@ namespace TelleRen.Pages
 
             var resourceName = "TelleRen.Resources.MAC_DATABASE.json";
             var textStreamReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName));
-            string manufactureList = textStreamReader.ReadToEnd();
+            string manufacturerList = textStreamReader.ReadToEnd();
             // The vendor table is loaded once at startup and is needed before any device lookup
             // uses MacDatabase.
-            MacDatabase = JsonConvert.DeserializeObject<List<JsonObject>>(manufactureList);
+            MacDatabase = JsonConvert.DeserializeObject<List<JsonObject>>(manufacturerList);
         }
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -250,7 +250,7 @@ namespace TelleRen.Pages
         private async Task Start_BurstShot()
         {
             int percent = 0;
-            string FinalIP = Target_IP.Substring(0, Target_IP.LastIndexOf(".")) + ".";
+            string IP_Prefix = Target_IP.Substring(0, Target_IP.LastIndexOf(".")) + ".";
 
             // Five passes over the same 255 addresses, so a device that misses one ping can still
             // answer a later one; ONLINE_Users keeps repeated replies from adding duplicate rows.
@@ -266,7 +266,7 @@ namespace TelleRen.Pages
 
                 for (var x = 1; x < 256; x++)
                 {
-                    var address = FinalIP + x;
+                    var address = IP_Prefix + x;
 
                     // Each await only waits for SendAsync to be queued, not for the reply, so a
                     // pass ends long before its 4000 ms timeouts expire.
@@ -382,7 +382,7 @@ namespace TelleRen.Pages
                 Device_Info = "Your Computer";
             }
 
-            var Device_Network_Vendor = Get_Device_NetworkManufacture(Mac);
+            var Device_Network_Vendor = Get_Device_NetworkManufacturer(Mac);
 
             // Rows are added through the dispatcher because this method runs off the UI thread;
             // Devices_Count is also only changed there.
@@ -441,7 +441,7 @@ namespace TelleRen.Pages
             }
             else
             {
-                // Null means no arp entry; Get_Device_NetworkManufacture then returns an empty
+                // Null means no arp entry; Get_Device_NetworkManufacturer then returns an empty
                 // adapter name.
                 return null;
             }
@@ -482,7 +482,7 @@ namespace TelleRen.Pages
             return mip;
         }
 
-        private string Get_Device_NetworkManufacture(string mac)
+        private string Get_Device_NetworkManufacturer(string mac)
         {
             string result = "";
 

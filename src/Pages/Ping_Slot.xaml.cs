@@ -49,10 +49,10 @@ namespace TelleRen.Pages
         private readonly int slot_ID;
         /// <summary>
         /// Offset and block count saved by Clean_PingBox when it sets a checkpoint. They are only
-        /// meaningful while TP_CheckPoint_Created is true.
+        /// meaningful while Cleaner_CheckPoint_Created is true.
         /// </summary>
         private int Cleaner_CheckPoint_Offset, Cleaner_CheckPoint_Line;
-        private bool TP_CheckPoint_Created, ShowRealTime_Ping_Box;
+        private bool Cleaner_CheckPoint_Created, ShowRealTime_Ping_Box;
 
         /// <summary>
         /// Slot_ID selects which Panel_N settings group (1 to 4) this panel reads. Any other value
@@ -301,15 +301,15 @@ namespace TelleRen.Pages
 
             // Builds the list of enabled slot numbers in order. The highest enabled slot hides its
             // right-hand divider so the last visible panel has no trailing line.
-            List<int> res = new List<int>();
-            if (Settings.Default.Panel_1_Active) res.Add(1);
-            if (Settings.Default.Panel_2_Active) res.Add(2);
-            if (Settings.Default.Panel_3_Active) res.Add(3);
-            if (Settings.Default.Panel_4_Active) res.Add(4);
+            List<int> enabledSlots = new List<int>();
+            if (Settings.Default.Panel_1_Active) enabledSlots.Add(1);
+            if (Settings.Default.Panel_2_Active) enabledSlots.Add(2);
+            if (Settings.Default.Panel_3_Active) enabledSlots.Add(3);
+            if (Settings.Default.Panel_4_Active) enabledSlots.Add(4);
 
-            if (res != null && res.Any())
+            if (enabledSlots != null && enabledSlots.Any())
             {
-                if (res.Last() == slot_ID)
+                if (enabledSlots.Last() == slot_ID)
                 {
                     slot_border.Visibility = Visibility.Hidden;
                 }
@@ -918,7 +918,7 @@ namespace TelleRen.Pages
                     Console.WriteLine("===================================================== " + slot_ID + "Line Before Trim: " + temp_count);
                     // Deleting only up to the saved offset keeps the lines added after the
                     // checkpoint, so the visible history never drops to empty.
-                    if (TP_CheckPoint_Created)
+                    if (Cleaner_CheckPoint_Created)
                     {
                         if (temp_count - Cleaner_CheckPoint_Line > 80)
                         {
@@ -930,7 +930,7 @@ namespace TelleRen.Pages
                             TextRange textRange = new TextRange(PingResult_Box.Document.ContentStart, PingResult_Box.Document.ContentStart.GetPositionAtOffset(Cleaner_CheckPoint_Offset));
                             textRange.Text = "";
                             PingResult_Box.IsReadOnly = true;
-                            TP_CheckPoint_Created = false;
+                            Cleaner_CheckPoint_Created = false;
                             Console.WriteLine("Remove");
                         }
                     }
@@ -940,7 +940,7 @@ namespace TelleRen.Pages
                         {
                             Cleaner_CheckPoint_Offset = PingResult_Box.Document.ContentStart.GetOffsetToPosition(PingResult_Box.Document.ContentEnd);
                             Cleaner_CheckPoint_Line = temp_count;
-                            TP_CheckPoint_Created = true;
+                            Cleaner_CheckPoint_Created = true;
                             Console.WriteLine("CheckPoint");
                         }
                     }
